@@ -188,7 +188,7 @@ public class CharacterModel {
 		if (tired > 0) {
 			// 幸せの食卓の効果
 			var item = this.getEquippedItem();
-			if (item != null && item.getTable().type == (int)ItemTable.ITEM_TYPE.happinessMeal) {
+			if (item != null && item.getTable().type == (int)ItemModel.ITEM_TYPE.EQUIP_TIRED_ECONOMY) {
 				// Integer division. 5 * 80 / 100 = 4.
 				tired = tired * item.getTable().getPoint() / 100;
 			}

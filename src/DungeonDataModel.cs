@@ -32,19 +32,19 @@ public class DungeonDataModel {
 		if (equippedItem != null) {
 			var table = equippedItem.getTable();
 			switch (table.type) {
-				case (int)ItemTable.ITEM_TYPE.armAtk: // 力の腕輪
+				case (int)ItemModel.ITEM_TYPE.EQUIP_ATK: // 力の腕輪
 					this.equipAtk = table.getPoint();
 					break;
-				case (int)ItemTable.ITEM_TYPE.header: // ガードヘッダー
+				case (int)ItemModel.ITEM_TYPE.EQUIP_DEF: // ガードヘッダー
 					this.equipDef = table.getPoint();
 					break;
-				case (int)ItemTable.ITEM_TYPE.magicCrystal: // 魔砂の結晶
+				case (int)ItemModel.ITEM_TYPE.EQUIP_MAG: // 魔砂の結晶
 					this.equipMag = table.getPoint();
 					break;
-				case (int)ItemTable.ITEM_TYPE.footSpd: // スピードの足輪
+				case (int)ItemModel.ITEM_TYPE.EQUIP_SPD: // スピードの足輪
 					this.equipSpd = table.getPoint();
 					break;
-				case (int)ItemTable.ITEM_TYPE.crossStaff: // クロスの杖
+				case (int)ItemModel.ITEM_TYPE.EQUIP_CRITICAL: // クロスの杖
 					this.equipCritical = table.getPoint();
 					break;
 				default:
@@ -279,19 +279,19 @@ public class DungeonDataModel {
 		int damage = 0;
 		int bottom = _atk / 10;
 		switch (skill.type) {
-			case (int)SkillTable.TYPE.PHYSICAL: // 力スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.ATK: // 力スキル
 				damage = (int)(UnityEngine.Random.Range(2.5f, 3f) * _atk - UnityEngine.Random.Range(1.0f, 1.7f) * target.def);
 				break;
-			case (int)SkillTable.TYPE.MAGIC: // 魔スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.MAG: // 魔スキル
 			// AUTO is scored like MAGIC. Any other skill type leaves the base at 0, so only the
 			// random bottom term applies.
-			case (int)SkillTable.TYPE.AUTO: // 自動回復スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.MAG_ALL: // 自動回復スキル
 				// 魔力ベース
 				int mag = this.getTotalMag();
 				bottom = mag / 10;
 				damage = (int)(UnityEngine.Random.Range(2.5f, 3f) * mag - UnityEngine.Random.Range(1.0f, 1.7f) * target.mag);
 				break;
-			case (int)SkillTable.TYPE.BOTH: // 力魔スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.ATK_MAG: // 力魔スキル
 				// 力魔の平均
 				int both = (_atk + this.getTotalMag()) / 2;
 				bottom = both / 10;
@@ -343,16 +343,16 @@ public class DungeonDataModel {
 		int damage = 0;
 		int bottom = _atk / 10;
 		switch (skill.type) {
-			case (int)SkillTable.TYPE.PHYSICAL: // 力スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.ATK: // 力スキル
 				damage = (int)(UnityEngine.Random.Range(2.5f, 3f) * _atk - UnityEngine.Random.Range(1.0f, 1.7f) * target.def);
 				break;
-			case (int)SkillTable.TYPE.MAGIC: // 魔スキル
-			case (int)SkillTable.TYPE.AUTO: // 自動回復スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.MAG: // 魔スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.MAG_ALL: // 自動回復スキル
 				// 魔力ベース
 				bottom = _mag / 10;
 				damage = (int)(UnityEngine.Random.Range(2.5f, 3f) * _mag - UnityEngine.Random.Range(1.0f, 1.7f) * target.mag);
 				break;
-			case (int)SkillTable.TYPE.BOTH: // 力魔スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.ATK_MAG: // 力魔スキル
 				// 力魔の平均
 				int both = (_atk + _mag) / 2;
 				bottom = both / 10;
@@ -387,7 +387,7 @@ public class DungeonDataModel {
 	
 	// 自分から味方への回復魔法
 	public int cureToMonster(SkillTable skill, int mag, MonsterModel monster) {
-		if (skill.type != (int)SkillTable.TYPE.HEAL) {
+		if (skill.type != (int)SkillTable.SKILL_ACTION_TYPE.CURE) {
 			return 0;
 		}
 		// The monster's hp is capped at its table hp. The returned value is the full cure amount
@@ -413,7 +413,7 @@ public class DungeonDataModel {
 			mag = this.partner.mag;
 		}
 		
-		if (skill.type != (int)SkillTable.TYPE.HEAL) {
+		if (skill.type != (int)SkillTable.SKILL_ACTION_TYPE.CURE) {
 			// 回復魔法以外は無効
 			return 0;
 		}
@@ -461,17 +461,17 @@ public class DungeonDataModel {
 		int _atk = from.getTable().atk;
 		int bottom = _atk / 10;
 		switch (skill.type) {
-			case (int)SkillTable.TYPE.PHYSICAL: // 力スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.ATK: // 力スキル
 				damage = (int)(UnityEngine.Random.Range(2.5f, 3f) * _atk - UnityEngine.Random.Range(1.0f, 1.7f) * this.getTotalDef());
 				break;
-			case (int)SkillTable.TYPE.MAGIC: // 魔スキル
-			case (int)SkillTable.TYPE.AUTO: // 自動回復スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.MAG: // 魔スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.MAG_ALL: // 自動回復スキル
 				// 魔力ベース
 				int mag = from.getTable().mag;
 				bottom = mag / 10;
 				damage = (int)(UnityEngine.Random.Range(2.5f, 3f) * mag - UnityEngine.Random.Range(1.0f, 1.7f) * this.getTotalMag());
 				break;
-			case (int)SkillTable.TYPE.BOTH: // 力魔スキル
+			case (int)SkillTable.SKILL_ACTION_TYPE.ATK_MAG: // 力魔スキル
 				// 力魔の平均
 				int both = (_atk + from.getTable().mag) / 2;
 				bottom = both / 10;
@@ -511,32 +511,32 @@ public class DungeonDataModel {
 		
 		switch (damageElement) {
 			case (int)GameDataModel.ELEMENT_TYPE.FIRE:
-				if (equippedItem.getTable().type == (int)ItemTable.ITEM_TYPE.fireMantle) {
+				if (equippedItem.getTable().type == (int)ItemModel.ITEM_TYPE.EQUIP_MANTLE_FIRE) {
 					return true;
 				}
 				break;
 			case (int)GameDataModel.ELEMENT_TYPE.ICE:
-				if (equippedItem.getTable().type == (int)ItemTable.ITEM_TYPE.iceMantle) {
+				if (equippedItem.getTable().type == (int)ItemModel.ITEM_TYPE.EQUIP_MANTLE_ICE) {
 					return true;
 				}
 				break;
 			case (int)GameDataModel.ELEMENT_TYPE.WIND:
-				if (equippedItem.getTable().type == (int)ItemTable.ITEM_TYPE.windMantle) {
+				if (equippedItem.getTable().type == (int)ItemModel.ITEM_TYPE.EQUIP_MANTLE_WIND) {
 					return true;
 				}
 				break;
 			case (int)GameDataModel.ELEMENT_TYPE.THUNDER:
-				if (equippedItem.getTable().type == (int)ItemTable.ITEM_TYPE.thunderMantle) {
+				if (equippedItem.getTable().type == (int)ItemModel.ITEM_TYPE.EQUIP_MANTLE_THUNDER) {
 					return true;
 				}
 				break;
 			case (int)GameDataModel.ELEMENT_TYPE.DARK:
-				if (equippedItem.getTable().type == (int)ItemTable.ITEM_TYPE.darkMantle) {
+				if (equippedItem.getTable().type == (int)ItemModel.ITEM_TYPE.EQUIP_MANTLE_DARK) {
 					return true;
 				}
 				break;
 			case (int)GameDataModel.ELEMENT_TYPE.HOLY:
-				if (equippedItem.getTable().type == (int)ItemTable.ITEM_TYPE.holyMantle) {
+				if (equippedItem.getTable().type == (int)ItemModel.ITEM_TYPE.EQUIP_MANTLE_HOLY) {
 					return true;
 				}
 				break;

@@ -23,6 +23,9 @@ public class MonsterModel
 	public long exp;	//成長経験値
 	public bool isEscape;	//逃走中
 
+	/// <summary>モンスター種別 (MonsterTable.type)</summary>
+	public enum TYPE : int { NORMAL = 1, BOSS = 2 }
+
 	/// <summary>
 	/// 指定したモンスターテーブルに紐づく敵を作成し、
 	/// パラメーターを作成する

@@ -8,6 +8,9 @@ using UnityEngine.UI;
 
 
 public class OfficeScene : MonoBehaviour {
+
+    // Animator "emotion" の値 (DungeonScene と同じ)
+    private enum EMOTION : int { DEF = 0, LOVE, GLAD, YES, HAPPY, USUAL, SAD, CRY, INJURY }
     //タッチエフェクト
     public ParticleSystem touchEffect;
     public GameObject canvas;

@@ -407,7 +407,7 @@ public class ShopScene : MonoBehaviour
             var haveTradeItem = GameManager.Instance.loadItem(tableItem.id);
             // Equipment types can be owned once. An owned piece is shown as already traded, with
             // no tap action.
-            if (haveTradeItem != null && haveTradeItem.haveCount > 0 && (tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_BUILDER || tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_SWORD || tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_STAFF || tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_BAG || tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_ALL))
+            if (haveTradeItem != null && haveTradeItem.haveCount > 0 && (tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_ATK || tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_DEF || tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_SPD || tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_MAG || tableItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_CRITICAL))
             {
                 isTrading = true;
                 tradeMessage = LocalizeManager.Instance.Get("交換済");
@@ -471,10 +471,10 @@ public class ShopScene : MonoBehaviour
                                 GameManager.Instance.addItem(tradeItem.id, -selectItem.price);
                                 // Equipment traded this way is greyed out and disabled in place,
                                 // so it cannot be traded a second time while the list is open.
-                                if (selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_BUILDER || selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_SWORD || selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_STAFF || selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_BAG || selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_ALL)
+                                if (selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_ATK || selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_DEF || selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_SPD || selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_MAG || selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_CRITICAL)
                                 {
                                     listCell.detail2.text = LocalizeManager.Instance.Get("交換済");
-                                    listCell.disableCellColor();
+                                    listCell.disableCellColor(true);
                                     listCell.setCellBtnAction(null);
                                 }
                                 if (GameManager.Instance.isJapanese())
@@ -566,7 +566,7 @@ public class ShopScene : MonoBehaviour
                                 // The cell is marked purchased and disabled straight away, without
                                 // rebuilding the list.
                                 listCell.detail2.text = LocalizeManager.Instance.Get("購入済");
-                                listCell.disableCellColor();
+                                listCell.disableCellColor(true);
                                 listCell.setCellBtnAction(null);
                                 header.setHeaderStatus();
                             });

@@ -179,7 +179,7 @@ public class StartScene : MonoBehaviour
 		}
 		// The generic menu fields are re-pointed at one locale's set here, so every later listener
 		// and layout change goes to the menu that will actually be shown.
-		if (GameManager.Instance.isChinese())
+		else if (GameManager.Instance.isChinese())
 		{
 			this.menuDialog = this.menuDialog_CN;
 			this.settingBtn = this.settingBtn_CN;
