@@ -145,7 +145,15 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "unity-persistent");
+		static string dataPath = Path.Combine(Path.GetTempPath(), "unity-persistent");
+
+		// The folder always exists, as on a device.
+		public static string persistentDataPath
+		{
+			get { Directory.CreateDirectory(dataPath); return dataPath; }
+			internal set { dataPath = value; }
+		}
+
 		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 		public static SystemLanguage systemLanguage { get; internal set; } = SystemLanguage.Japanese;
 		public static bool isShowingSplashScreen { get { return false; } }
@@ -159,14 +167,14 @@ namespace UnityEngine
 		static Dictionary<string, object> data;
 		static string loadedFrom;
 
-		static string File_ { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
+		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
 
 		static Dictionary<string, object> Data
 		{
 			get
 			{
-				if (data != null && loadedFrom == File_) return data;
-				loadedFrom = File_;
+				if (data != null && loadedFrom == FilePath) return data;
+				loadedFrom = FilePath;
 				data = new Dictionary<string, object>();
 				if (File.Exists(loadedFrom))
 				{
@@ -208,8 +216,7 @@ namespace UnityEngine
 				string v = kv.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
 				lines.Add(type + "\t" + Uri.EscapeDataString(kv.Key) + "\t" + Uri.EscapeDataString(v));
 			}
-			Directory.CreateDirectory(Application.persistentDataPath);
-			File.WriteAllLines(File_, lines);
+			File.WriteAllLines(FilePath, lines);
 		}
 	}
 
@@ -434,7 +441,11 @@ namespace UnityEngine
 			string key = typeof(T).Name + ":" + path;
 			if (Host.resources.TryGetValue(key, out Object found)) return (T)found;
 			Object made;
-			if (typeof(T) == typeof(GameObject)) made = Host.prefabs.ContainsKey(path) ? Host.BuildPrefab(path, true, null, Vector3.zero, Quaternion.identity) : null;
+			if (typeof(T) == typeof(GameObject))
+			{
+				if (!Host.prefabs.ContainsKey(path)) Debug.LogWarning("Resources.Load: no prefab registered at " + path);
+				made = Host.prefabs.ContainsKey(path) ? Host.BuildPrefab(path, true, null, Vector3.zero, Quaternion.identity) : null;
+			}
 			else if (typeof(T) == typeof(TextAsset)) made = File.Exists(TextFile(path)) ? new TextAsset { text = File.ReadAllText(TextFile(path)) } : null;
 			else made = (Object)Activator.CreateInstance(typeof(T), true);
 			if (made == null) return null;

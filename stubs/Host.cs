@@ -50,7 +50,7 @@ namespace UnityEngine
 		public static string PersistentDataPath
 		{
 			get { return Application.persistentDataPath; }
-			set { Directory.CreateDirectory(value); Application.persistentDataPath = value; }
+			set { Application.persistentDataPath = value; }
 		}
 
 		public static SystemLanguage SystemLanguage

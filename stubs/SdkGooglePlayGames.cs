@@ -13,15 +13,7 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
 {
-	public interface ILocalUser
-	{
-		bool authenticated { get; }
-	}
-
-	public interface ISocialPlatform
-	{
-		ILocalUser localUser { get; }
-	}
+	public interface ISocialPlatform { }
 }
 
 namespace UnityEngine
@@ -29,13 +21,12 @@ namespace UnityEngine
 	public static class Social
 	{
 		public static ISocialPlatform Active { get; set; }
-		public static ILocalUser localUser { get { return Active.localUser; } }
 	}
 }
 
 namespace GooglePlayGames
 {
-	public class PlayGamesPlatform : ISocialPlatform, ILocalUser
+	public class PlayGamesPlatform : ISocialPlatform
 	{
 		private static PlayGamesPlatform instance;
 		private bool signedIn;
@@ -64,8 +55,6 @@ namespace GooglePlayGames
 			return Instance;
 		}
 
-		public ILocalUser localUser { get { return this; } }
-		public bool authenticated { get { return signedIn; } }
 		public ISavedGameClient SavedGame { get; } = new SavedGameClient();
 
 		public void Authenticate(Action<bool> callback)

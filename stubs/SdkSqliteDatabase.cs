@@ -1,6 +1,7 @@
 // Stand-in for SQLiteUnityKit's SqliteDatabase, over Microsoft.Data.Sqlite. The database file
 // is persistentDataPath/<name>; when it is missing it is built from StreamingAssets/<name>.sql,
-// as the kit copies its file out of StreamingAssets.
+// as the kit copies its file out of StreamingAssets. Like the kit's script, it is compiled with the
+// game (src/Game.csproj), so it returns the game's own DataTable (SqliteModels.cs).
 using System;
 using System.IO;
 using Microsoft.Data.Sqlite;
@@ -8,10 +9,6 @@ using UnityEngine;
 
 public class SqliteDatabase
 {
-	// The kit returns the game's own global DataTable (SqliteModels.cs), which lives in the game
-	// assembly (Game) above this one, so it is found by name and filled through dynamic calls.
-	private static readonly Type tableType = Type.GetType("DataTable, Game", true);
-
 	private readonly string path;
 
 	public SqliteDatabase(string dbName)
@@ -41,9 +38,9 @@ public class SqliteDatabase
 	}
 
 	/// <summary>Returns the game's DataTable: INTEGER as int, REAL as double, TEXT as string, NULL as null.</summary>
-	public dynamic ExecuteQuery(string query)
+	public DataTable ExecuteQuery(string query)
 	{
-		dynamic table = Activator.CreateInstance(tableType);
+		DataTable table = new DataTable();
 		using (var connection = Open(path))
 		using (var command = connection.CreateCommand())
 		{
