@@ -50,6 +50,13 @@ public static class Player
 			Nest(root, "menuDialog_CN", "settingBtn_CN", "creditBtn_CN", "gpgsBtn_CN", "deleteDataBtn_CN");
 			Nest(root, "gpgsDialog", "gpgsSignOutBtn", "gpgsSaveDataBtn", "gpgsAcheivementBtn", "gpgsSignOutBtnTxt", "gpgsSaveDataBtnTxt", "gpgsAcheivementBtnTxt");
 			Nest(root, null, "loadingLock");
+			// The black curtain over the title; the title controls start transparent and fade in.
+			StartScene start = root.GetComponent<StartScene>();
+			start.lockButton.image.color = Color.black;
+			foreach (Graphic g in new Graphic[] { start.title, start.startText, start.startBtn.image, start.menuBtn.image })
+			{
+				g.color = new Color(1, 1, 1, 0);
+			}
 		});
 		Host.RegisterScene("SummonScene", root =>
 		{
@@ -77,14 +84,42 @@ public static class Player
 		{
 			Nest(root, "statusDialog", "statusTitle", "status", "skillBtn", "skillBtnTxt");
 			Nest(root, "dropItemDialog", "dropItemImage", "dropItemText");
-			BattleScene battle = root.GetComponent<DungeonScene>().battleScene;
+			Nest(root, "dungeonMaterial", "standCharacter", "charaEmit", "emotion_anime", "emotion", "footerBtn1", "footerBtn2", "footerBtn3", "footerBtn4",
+				"footerBtn5", "footerBtn1Txt", "footerBtn2Txt", "footerBtn3Txt", "footerBtn4Txt", "footerBtn5Txt");
+			DungeonScene dungeon = root.GetComponent<DungeonScene>();
+			BattleScene battle = dungeon.battleScene;
+			// The battle screen is drawn on its canvas; what is parked on the BattleScene object itself is off screen.
+			// The header, the list and the drop panel are the dungeon's own, which the battle takes over.
+			Nest(battle.gameObject, "canvas", "footerBtn1", "footerBtn2", "footerBtn3", "footerBtn4", "footerBtn5", "battleMonsterBoss", "battleMonsterCenter",
+				"battleMonsterLeft", "battleMonsterRight", "battlePartner", "effectAllObject", "skillCutInImage", "debugBtn");
+			Nest(battle.gameObject, null, "skillCutInImage");
+			foreach (GameObject blank in new[] { battle.header.gameObject, battle.listDialogComponent.gameObject, battle.dropItemDialog,
+				battle.dropItemImage.gameObject, battle.dropItemText.gameObject })
+			{
+				UnityEngine.Object.Destroy(blank);
+			}
+			battle.header = dungeon.header;
+			battle.listDialogComponent = dungeon.listDialogComponent;
+			battle.dropItemDialog = dungeon.dropItemDialog;
+			battle.dropItemImage = dungeon.dropItemImage;
+			battle.dropItemText = dungeon.dropItemText;
 			battle.battlePartner.isPartner = true;
 			foreach (BattleFooter footer in new[] { battle.footerBtn1, battle.footerBtn2, battle.footerBtn3, battle.footerBtn4, battle.footerBtn5 })
 			{
 				footer.actionSec = 3f;
+				footer.btnTxt.transform.SetParent(footer.actionBtn.transform, false);
+			}
+			foreach (BattleCharacter c in new[] { battle.battleMonsterBoss, battle.battleMonsterCenter, battle.battleMonsterLeft, battle.battleMonsterRight })
+			{
+				c.monsterName.transform.SetParent(c.touchArea.transform, false);
 			}
 			battle.gameObject.SetActive(false);
 		});
+		// A boot is an app launch: the store connection IAPManager keeps in statics starts empty.
+		foreach (string store in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+		{
+			typeof(IAPManager).GetField(store, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		}
 		foreach (var (name, type) in managers)
 		{
 			GameObject go = Host.CreateObject(name, type);
@@ -131,18 +166,39 @@ public static class Player
 			((RectTransform)modal.dialogBG.transform).sizeDelta = new Vector2(640, 900);
 			((RectTransform)modal.titleText.transform).sizeDelta = new Vector2(600, 80);
 		});
-		Host.RegisterPrefab("Prefabs/ConfirmDialogView", typeof(ConfirmDialogView));
+		// Each button's label lies on the button, so it hides with it.
+		Host.RegisterPrefab("Prefabs/ConfirmDialogView", typeof(ConfirmDialogView), go =>
+		{
+			ConfirmDialogView v = go.GetComponent<ConfirmDialogView>();
+			v.singleBtnText.transform.SetParent(v.singleBtn.transform, false);
+			v.leftBtnText.transform.SetParent(v.leftBtn.transform, false);
+			v.rightBtnText.transform.SetParent(v.rightBtn.transform, false);
+		});
 		Host.RegisterPrefab("Prefabs/MessageDialogView", typeof(MessageDialogView));
 		Host.RegisterPrefab("Prefabs/RewardDialogView", typeof(RewardDialogView));
 		Host.RegisterPrefab("Prefabs/ListDialog", typeof(ListDialog));
 		Host.RegisterPrefab("Prefabs/ImageTextButtonListCell", typeof(ImageTextButtonListCell),
 			go => ((RectTransform)go.transform).sizeDelta = new Vector2(600, 120));
 		Host.RegisterPrefab("Prefabs/MoveDialog", typeof(MoveDialog));
-		Host.RegisterPrefab("Prefabs/MenuDialog", typeof(MenuDialog));
-		Host.RegisterPrefab("Prefabs/MenuDialog_China", typeof(MenuDialog));
+		foreach (string menu in new[] { "Prefabs/MenuDialog", "Prefabs/MenuDialog_China" })
+		{
+			// The lock starts hidden; `dialog` is no part of the prefab (Header hands the menu its modal).
+			Host.RegisterPrefab(menu, typeof(MenuDialog), go =>
+			{
+				MenuDialog m = go.GetComponent<MenuDialog>();
+				m.loadingLock.gameObject.SetActive(false);
+				m.dialog.gameObject.SetActive(false);
+			});
+		}
 		foreach (string suffix in new[] { "", "_CN", "_EN" })
 		{
-			Host.RegisterPrefab("Prefabs/GameSettingDialog" + suffix, typeof(SettingDialog));
+			Host.RegisterPrefab("Prefabs/GameSettingDialog" + suffix, typeof(SettingDialog), go =>
+			{
+				SettingDialog setting = go.GetComponent<SettingDialog>();
+				setting.lockButton.gameObject.SetActive(false);
+				setting.languageSettingDropDown.options = new[] { "日本語", "English", "中文" }.Select(t => new Dropdown.OptionData(t)).ToList();
+				setting.displayQualitySettingDropDown.options = QualitySettings.names.Select(t => new Dropdown.OptionData(t)).ToList();
+			});
 			Host.RegisterPrefab("Prefabs/HelpDialog" + suffix, typeof(Image));
 		}
 		Host.RegisterPrefab("Prefabs/lockBtn", typeof(Button));
@@ -173,10 +229,11 @@ public static class Player
 		{
 			return true;
 		}
-		for (Transform t = go.transform.parent; t != null; t = t.parent)
+		for (Transform c = go.transform, t = c.parent; t != null; c = t, t = t.parent)
 		{
 			GameObject p = t.gameObject;
-			if (p.GetComponent<PrefabManager>() != null || (p.name == UnityEngine.SceneManagement.SceneManager.GetActiveScene().name && p.transform.parent == null))
+			if (p.GetComponent<PrefabManager>() != null || (p.name == UnityEngine.SceneManagement.SceneManager.GetActiveScene().name && p.transform.parent == null)
+				|| (p.GetComponent<BattleScene>() is BattleScene battle && c.gameObject != battle.canvas))
 			{
 				return true;
 			}
@@ -207,23 +264,40 @@ public static class Player
 		return gm == null ? new List<ModalDialog>() : gm.modalDialogList.Where(d => d != null && d.gameObject.activeInHierarchy).ToList();
 	}
 
-	/// <summary>The controls one can tap now, in screen order: the topmost dialog's own while one is open.</summary>
+	/// <summary>The controls one can tap now, in screen order: the topmost dialog's own while one is open.
+	/// A button the scripts dim or grey (image not opaque white) is locked, so it is not listed; so is a battle
+	/// button while its waiting mask covers it.</summary>
 	public static List<Selectable> Controls()
 	{
 		List<ModalDialog> dialogs = Dialogs();
 		IEnumerable<GameObject> scope = dialogs.Count > 0 ? new[] { dialogs[dialogs.Count - 1].gameObject } : Host.Roots;
-		return Visible(scope).Select(g => g.GetComponent<Selectable>()).Where(s => s != null && Host.Clickable(s)).ToList();
+		return Visible(scope).Select(g => g.GetComponent<Selectable>())
+			.Where(s => s != null && Host.Clickable(s) && (s.image == null || s.image.color.r >= 1 && s.image.color.g >= 1 && s.image.color.b >= 1 && s.image.color.a >= 1)
+				&& !(s.transform.parent != null && s.transform.parent.GetComponent<BattleFooter>() is BattleFooter f && f.btnMask.gameObject.activeSelf)).ToList();
 	}
 
 	static string Label(Selectable s)
 	{
 		ImageTextButtonListCell cell = s.transform.parent == null ? null : s.transform.parent.GetComponent<ImageTextButtonListCell>();
 		string label = cell != null ? string.Join(" ", new[] { cell.title.text, cell.detail2.text }.Where(t => !string.IsNullOrEmpty(t))) : null;
+		if (cell != null && s.colors.normalColor.a > 0)
+		{
+			label += " [greyed]"; // the cell's disabled look
+		}
 		if (cell == null)
 		{
 			Text own = Visible(Host.Roots).Select(g => g.GetComponent<Text>())
 				.FirstOrDefault(t => t != null && (t.gameObject.name == s.gameObject.name + "Txt" || t.gameObject.name == s.gameObject.name + "Text"));
+			own = own ?? s.GetComponentInChildren<Text>();
 			label = own != null ? own.text : null;
+		}
+		if (s is Toggle toggle)
+		{
+			label = toggle.isOn ? "on" : "off";
+		}
+		else if (s is Dropdown drop && drop.value < drop.options.Count)
+		{
+			label = drop.options[drop.value].text;
 		}
 		return string.IsNullOrEmpty(label) ? s.gameObject.name : s.gameObject.name + " (" + label.Replace("\n", " ") + ")";
 	}
@@ -254,6 +328,11 @@ public static class Player
 		foreach (string t in Texts(Visible(Host.Roots).Where(g => !inDialogs.Contains(g))))
 		{
 			sb.AppendLine(t);
+		}
+		// An emotion icon shown by an Animator (its "emotion" value; 0 shows none).
+		foreach (Animator a in Visible(Host.Roots).Select(g => g.GetComponent<Animator>()).Where(a => a != null && a.GetInteger("emotion") != 0))
+		{
+			sb.AppendLine(a.gameObject.name + ": emotion " + a.GetInteger("emotion"));
 		}
 		List<Selectable> controls = Controls();
 		sb.AppendLine("Buttons:");
