@@ -676,7 +676,7 @@ public class StartScene : MonoBehaviour
 			else
 			{
 				dialog = GameManager.Instance.createConfirmDialog(
-					game.Description + "Load the game data?\nCurrent game data will disappear.", "Load Data");
+					game.Description + " Load the game data?\nCurrent game data will disappear.", "Load Data");
 			}
 			
 			// 閉じる際のアクション

@@ -78,7 +78,7 @@ namespace UnityEngine
 			time = 0; frame = 0;
 			mouseDown = escape = tapQueued = backQueued = false;
 			tapTarget = null; pendingScene = null; activeScene = "";
-			PlayerPrefs.Forget(); Screen.Reset(); QualitySettings.Reset();
+			PlayerPrefs.Forget(); Screen.Reset(); QualitySettings.Reset(); GooglePlayGames.PlayGamesPlatform.Forget();
 			Handheld.indicator = false; AudioListener.volume = 1; AudioListener.pause = false;
 			Application.targetFrameRate = -1; GUI.color = Color.white;
 		}

@@ -44,9 +44,20 @@ namespace GooglePlayGames
 			}
 		}
 
+		/// <summary>Keeps the platform the app already has: the title calls this on every entry, and the
+		/// sign-in and the achievements belong to the account, not to the scene.</summary>
 		public static void InitializeInstance(PlayGamesClientConfiguration configuration)
 		{
-			instance = new PlayGamesPlatform();
+			if (instance == null)
+			{
+				instance = new PlayGamesPlatform();
+			}
+		}
+
+		/// <summary>An app restart (Host.Reset): signed out, achievements gone with the memory that held them.</summary>
+		internal static void Forget()
+		{
+			instance = null;
 		}
 
 		public static PlayGamesPlatform Activate()
