@@ -104,6 +104,7 @@ public static class Player
 			battle.dropItemImage = dungeon.dropItemImage;
 			battle.dropItemText = dungeon.dropItemText;
 			battle.battlePartner.isPartner = true;
+			battle.battlePartner.touchArea.gameObject.SetActive(false);
 			foreach (BattleFooter footer in new[] { battle.footerBtn1, battle.footerBtn2, battle.footerBtn3, battle.footerBtn4, battle.footerBtn5 })
 			{
 				footer.actionSec = 3f;
