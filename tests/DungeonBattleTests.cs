@@ -198,7 +198,7 @@ public class DungeonBattleTests
 	[Fact]
 	public void BattleButtonsWaitForTheirGaugesAndActOnTheTarget()
 	{
-		Start(p => { Strong(p); GameManager.Instance.addItem(11, 1); GameManager.Instance.addItem(23, 1); });
+		Start(p => { Strong(p); p.hp /= 2; GameManager.Instance.addItem(11, 1); GameManager.Instance.addItem(23, 1); });
 		DungeonScene dungeon = UnityEngine.Object.FindObjectOfType<DungeonScene>();
 		string s = Search(1);
 		BattleScene battle = dungeon.battleScene;
@@ -214,8 +214,8 @@ public class DungeonBattleTests
 		s = Act("攻撃");
 		Assert.DoesNotContain("(攻撃)", s);
 		Assert.Contains("(逃げる)", s);
-		Assert.True(battle.battleMonsterLeft.monster.hp < 61);
-		Assert.Equal(61, battle.battleMonsterCenter.monster.hp);
+		Assert.True(battle.battleMonsterLeft.monster.hp < battle.battleMonsterLeft.monster.getTable().hp);
+		Assert.Equal(battle.battleMonsterCenter.monster.getTable().hp, battle.battleMonsterCenter.monster.hp);
 
 		Until(() => Partner.hp < Partner.maxHp);
 		int hp = Partner.hp;
@@ -267,14 +267,14 @@ public class DungeonBattleTests
 	{
 		Start(p => { Strong(p); Play.Data.killQuestList = new List<KillQuestModel> { new KillQuestModel(0, 5) }; });
 		long exp = Partner.exp;
-		Search(5);
+		Search(13);
 		string s = Fight();
-		Assert.Contains("経験値を7取得しました。", s);
-		Assert.Contains("お金を40G取得しました。", s);
-		Assert.Equal(40, Play.Data.money);
-		Assert.Equal(exp + 7, Partner.exp);
+		Assert.Contains("経験値を14取得しました。", s);
+		Assert.Contains("お金を80G取得しました。", s);
+		Assert.Equal(80, Play.Data.money);
+		Assert.Equal(exp + 14, Partner.exp);
 		Assert.True(GameManager.Instance.existKilledMonster(5));
-		Assert.Equal(1, Play.Data.killQuestList[0].killedTargetCount);
+		Assert.Equal(2, Play.Data.killQuestList[0].killedTargetCount);
 		Assert.Contains("猛りの香", Play.Do("tap closeBtn"));
 		Assert.Equal(1, Count(11));
 		Assert.Contains("(探索)", Play.Do("tap closeBtn"));

@@ -37,11 +37,11 @@ INSERT INTO "character" (id, type, element, name, message1, message2, message3, 
 
 CREATE TABLE "monster" (id INTEGER PRIMARY KEY, type INTEGER, element INTEGER, level INTEGER, name TEXT, image TEXT, detail TEXT, hp INTEGER, atk INTEGER, def INTEGER, mag INTEGER, spd INTEGER, place INTEGER, drop_item TEXT, skills TEXT);
 INSERT INTO "monster" (id, type, element, level, name, image, detail, hp, atk, def, mag, spd, place, drop_item, skills) VALUES
-(1, 1, 0, 1, 'ミストウルフ', 'image/monster/monster_001', '朝霧の森に棲む無属性の魔物。', 29, 7, 4, 5, 7, 1, '4,7,11,12', '4'),
-(2, 1, 0, 2, 'ミストマッシュ', 'image/monster/monster_002', '朝霧の森に棲む無属性の魔物。', 34, 7, 4, 9, 9, 1, '4,7,11,12', '4'),
-(3, 1, 0, 3, 'ミストモス', 'image/monster/monster_003', '朝霧の森に棲む無属性の魔物。', 61, 11, 8, 6, 8, 1, '4,7,11,12', '7'),
-(4, 1, 0, 3, 'ミストボア', 'image/monster/monster_004', '朝霧の森に棲む無属性の魔物。', 37, 8, 6, 11, 10, 1, '4,7,11,12', '1,4'),
-(5, 1, 0, 4, 'ミストラット', 'image/monster/monster_005', '朝霧の森に棲む無属性の魔物。', 61, 13, 8, 12, 13, 1, '4,7,11,12', '5'),
+(1, 1, 0, 1, 'ミストウルフ', 'image/monster/monster_001', '朝霧の森に棲む無属性の魔物。', 24, 5, 4, 5, 7, 1, '4,7,11,12', '4'),
+(2, 1, 0, 2, 'ミストマッシュ', 'image/monster/monster_002', '朝霧の森に棲む無属性の魔物。', 26, 5, 4, 9, 9, 1, '4,7,11,12', '4'),
+(3, 1, 0, 3, 'ミストモス', 'image/monster/monster_003', '朝霧の森に棲む無属性の魔物。', 30, 6, 8, 6, 8, 1, '4,7,11,12', '7'),
+(4, 1, 0, 3, 'ミストボア', 'image/monster/monster_004', '朝霧の森に棲む無属性の魔物。', 28, 6, 6, 11, 10, 1, '4,7,11,12', '1,4'),
+(5, 1, 0, 4, 'ミストラット', 'image/monster/monster_005', '朝霧の森に棲む無属性の魔物。', 32, 7, 8, 12, 13, 1, '4,7,11,12', '5'),
 (6, 2, 0, 5, '霧纏いの森王', 'image/monster/monster_006', '霧をまとい森を支配する大猪。', 3, 14, 9, 13, 13, 1, '21,22', '5,15'),
 (7, 1, 2, 5, 'ケイヴバット', 'image/monster/monster_007', '古井戸の洞に棲む氷属性の魔物。', 65, 13, 9, 10, 13, 2, '4,7,11,12', '4'),
 (8, 1, 2, 6, 'ケイヴウーズ', 'image/monster/monster_008', '古井戸の洞に棲む氷属性の魔物。', 66, 12, 8, 16, 15, 2, '4,7,11,12', '4,9'),

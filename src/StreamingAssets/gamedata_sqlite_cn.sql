@@ -37,11 +37,11 @@ INSERT INTO "character" (id, type, element, name, message1, message2, message3, 
 
 CREATE TABLE "monster" (id INTEGER PRIMARY KEY, type INTEGER, element INTEGER, level INTEGER, name TEXT, image TEXT, detail TEXT, hp INTEGER, atk INTEGER, def INTEGER, mag INTEGER, spd INTEGER, place INTEGER, drop_item TEXT, skills TEXT);
 INSERT INTO "monster" (id, type, element, level, name, image, detail, hp, atk, def, mag, spd, place, drop_item, skills) VALUES
-(1, 1, 0, 1, '雾狼', 'image/monster/monster_001', '栖息在晨雾森林的无属性魔物。', 29, 7, 4, 5, 7, 1, '4,7,11,12', '4'),
-(2, 1, 0, 2, '雾菇怪', 'image/monster/monster_002', '栖息在晨雾森林的无属性魔物。', 34, 7, 4, 9, 9, 1, '4,7,11,12', '4'),
-(3, 1, 0, 3, '雾蛾', 'image/monster/monster_003', '栖息在晨雾森林的无属性魔物。', 61, 11, 8, 6, 8, 1, '4,7,11,12', '7'),
-(4, 1, 0, 3, '雾野猪', 'image/monster/monster_004', '栖息在晨雾森林的无属性魔物。', 37, 8, 6, 11, 10, 1, '4,7,11,12', '1,4'),
-(5, 1, 0, 4, '雾鼠', 'image/monster/monster_005', '栖息在晨雾森林的无属性魔物。', 61, 13, 8, 12, 13, 1, '4,7,11,12', '5'),
+(1, 1, 0, 1, '雾狼', 'image/monster/monster_001', '栖息在晨雾森林的无属性魔物。', 24, 5, 4, 5, 7, 1, '4,7,11,12', '4'),
+(2, 1, 0, 2, '雾菇怪', 'image/monster/monster_002', '栖息在晨雾森林的无属性魔物。', 26, 5, 4, 9, 9, 1, '4,7,11,12', '4'),
+(3, 1, 0, 3, '雾蛾', 'image/monster/monster_003', '栖息在晨雾森林的无属性魔物。', 30, 6, 8, 6, 8, 1, '4,7,11,12', '7'),
+(4, 1, 0, 3, '雾野猪', 'image/monster/monster_004', '栖息在晨雾森林的无属性魔物。', 28, 6, 6, 11, 10, 1, '4,7,11,12', '1,4'),
+(5, 1, 0, 4, '雾鼠', 'image/monster/monster_005', '栖息在晨雾森林的无属性魔物。', 32, 7, 8, 12, 13, 1, '4,7,11,12', '5'),
 (6, 2, 0, 5, '披雾森王', 'image/monster/monster_006', '身披浓雾、统治森林的巨大野猪。', 3, 14, 9, 13, 13, 1, '21,22', '5,15'),
 (7, 1, 2, 5, '洞蝙蝠', 'image/monster/monster_007', '栖息在古井洞窟的冰属性魔物。', 65, 13, 9, 10, 13, 2, '4,7,11,12', '4'),
 (8, 1, 2, 6, '洞软泥怪', 'image/monster/monster_008', '栖息在古井洞窟的冰属性魔物。', 66, 12, 8, 16, 15, 2, '4,7,11,12', '4,9'),

@@ -37,11 +37,11 @@ INSERT INTO "character" (id, type, element, name, message1, message2, message3, 
 
 CREATE TABLE "monster" (id INTEGER PRIMARY KEY, type INTEGER, element INTEGER, level INTEGER, name TEXT, image TEXT, detail TEXT, hp INTEGER, atk INTEGER, def INTEGER, mag INTEGER, spd INTEGER, place INTEGER, drop_item TEXT, skills TEXT);
 INSERT INTO "monster" (id, type, element, level, name, image, detail, hp, atk, def, mag, spd, place, drop_item, skills) VALUES
-(1, 1, 0, 1, 'Mist Wolf', 'image/monster/monster_001', 'A Neutral-element monster of the Morning Mist Wood.', 29, 7, 4, 5, 7, 1, '4,7,11,12', '4'),
-(2, 1, 0, 2, 'Mist Shroom', 'image/monster/monster_002', 'A Neutral-element monster of the Morning Mist Wood.', 34, 7, 4, 9, 9, 1, '4,7,11,12', '4'),
-(3, 1, 0, 3, 'Mist Moth', 'image/monster/monster_003', 'A Neutral-element monster of the Morning Mist Wood.', 61, 11, 8, 6, 8, 1, '4,7,11,12', '7'),
-(4, 1, 0, 3, 'Mist Boar', 'image/monster/monster_004', 'A Neutral-element monster of the Morning Mist Wood.', 37, 8, 6, 11, 10, 1, '4,7,11,12', '1,4'),
-(5, 1, 0, 4, 'Mist Rat', 'image/monster/monster_005', 'A Neutral-element monster of the Morning Mist Wood.', 61, 13, 8, 12, 13, 1, '4,7,11,12', '5'),
+(1, 1, 0, 1, 'Mist Wolf', 'image/monster/monster_001', 'A Neutral-element monster of the Morning Mist Wood.', 24, 5, 4, 5, 7, 1, '4,7,11,12', '4'),
+(2, 1, 0, 2, 'Mist Shroom', 'image/monster/monster_002', 'A Neutral-element monster of the Morning Mist Wood.', 26, 5, 4, 9, 9, 1, '4,7,11,12', '4'),
+(3, 1, 0, 3, 'Mist Moth', 'image/monster/monster_003', 'A Neutral-element monster of the Morning Mist Wood.', 30, 6, 8, 6, 8, 1, '4,7,11,12', '7'),
+(4, 1, 0, 3, 'Mist Boar', 'image/monster/monster_004', 'A Neutral-element monster of the Morning Mist Wood.', 28, 6, 6, 11, 10, 1, '4,7,11,12', '1,4'),
+(5, 1, 0, 4, 'Mist Rat', 'image/monster/monster_005', 'A Neutral-element monster of the Morning Mist Wood.', 32, 7, 8, 12, 13, 1, '4,7,11,12', '5'),
 (6, 2, 0, 5, 'Mistcloaked Forest King', 'image/monster/monster_006', 'A great boar that rules the wood, cloaked in mist.', 3, 14, 9, 13, 13, 1, '21,22', '5,15'),
 (7, 1, 2, 5, 'Cave Bat', 'image/monster/monster_007', 'A Ice-element monster of the Old Well Hollow.', 65, 13, 9, 10, 13, 2, '4,7,11,12', '4'),
 (8, 1, 2, 6, 'Cave Ooze', 'image/monster/monster_008', 'A Ice-element monster of the Old Well Hollow.', 66, 12, 8, 16, 15, 2, '4,7,11,12', '4,9'),
