@@ -212,13 +212,19 @@ public static class Player
 		}
 	}
 
-	/// <summary>Runs frames for `seconds` of simulated time, giving the time server's answers a moment to arrive.</summary>
+	/// <summary>Runs frames for `seconds` of simulated time, then, as a player waits out the loading
+	/// indicator, more frames while it shows (the time server's answer comes in real time).</summary>
 	public static void Wait(float seconds)
 	{
 		for (int n = (int)Math.Ceiling(seconds * 60 - 0.001); n > 0; n--)
 		{
 			Host.Frame();
 			Thread.Sleep(1);
+		}
+		for (int n = 0; n < 400 && Host.ActivityIndicator; n++)
+		{
+			Host.Frame();
+			Thread.Sleep(10);
 		}
 	}
 
