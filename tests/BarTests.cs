@@ -18,9 +18,7 @@ public class BarTests
 	static string ToBar(Action setUp = null, bool visited = true)
 	{
 		dir = Play.NewDataDir();
-		Play.Boot("ja", dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot(dir);
 		GameManager.Instance.setPartner(GameManager.Instance.summon(new ItemTable(1)));
 		Play.Data.isVisitedBar = visited;
 		setUp?.Invoke();
@@ -30,9 +28,7 @@ public class BarTests
 
 	static string Visit()
 	{
-		Play.Boot("ja", dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot(dir);
 		Play.Do("tap footerBtn5");
 		return Play.TapLabel("酒場");
 	}

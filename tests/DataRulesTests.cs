@@ -13,9 +13,7 @@ public class DataRulesTests
 	/// <summary>A new game on slot 1 with character `id` as its partner (Aurelle: holy, hp 48, mp 36).</summary>
 	static CharacterModel NewGame(int id = 1)
 	{
-		Play.Boot();
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot();
 		CharacterModel member = new CharacterModel(id);
 		GM.setMember(member);
 		GM.setPartner(member);
@@ -37,9 +35,7 @@ public class DataRulesTests
 	[InlineData("zh", "奥蕾尔", "凯莉丝")]
 	public void TheTutorialSummonNamesTheNewPartnerInTheGamesLanguage(string lang, string one, string other)
 	{
-		Play.Boot(lang);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot(null, lang);
 		string screen = "";
 		for (int i = 0; i < 20 && !screen.Contains("summonItemBtn"); i++)
 		{

@@ -13,9 +13,7 @@ public class DungeonBattleTests
 	static string Start(Action<CharacterModel> setup, int dungeon = 1)
 	{
 		dir = Play.NewDataDir();
-		Play.Boot("ja", dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot(dir);
 		CharacterModel partner = new CharacterModel(1);
 		GameManager.Instance.setMember(partner);
 		GameManager.Instance.setPartner(partner);
@@ -31,9 +29,7 @@ public class DungeonBattleTests
 
 	static string Continue()
 	{
-		Play.Boot("ja", dir);
-		Play.Do("tap startBtn");
-		return Play.TapLabel("Save Data1");
+		return Play.StartSlot(dir);
 	}
 
 	static void Strong(CharacterModel p, long exp = 2000)

@@ -16,9 +16,7 @@ public class GooglePlayTests
 	/// <summary>A new game on slot `n` with a partner and `setUp` saved; returns the partner's id.</summary>
 	static int Slot(string dir, int n, Action setUp = null)
 	{
-		Play.Boot("en", dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data" + n);
+		Play.StartSlot(dir, "en", n);
 		GameManager.Instance.setPartner(GameManager.Instance.summon(new ItemTable(n)));
 		setUp?.Invoke();
 		GameManager.Instance.saveGameData();
@@ -162,9 +160,7 @@ public class GooglePlayTests
 			GameManager.Instance.loadPartner().level = Common.MAX_LEVEL;
 			Play.Data.isVisitedBar = true;
 		});
-		Play.Boot("en", dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot(dir, "en");
 		Assert.True(Unlocked("YOUR_ACHIEVEMENT_ID"));
 
 		Play.Do("tap footerBtn5");
@@ -198,9 +194,7 @@ public class GooglePlayTests
 	[Fact]
 	public void TheLevelCapReportsOnlyWhenSignedIn()
 	{
-		Play.Boot("en");
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot(null, "en");
 		PlayGamesPlatform.Instance.SignOut();
 		new CharacterModel(1).addExp(long.MaxValue / 2);
 		PlayGamesPlatform.Instance.Authenticate(success => { });

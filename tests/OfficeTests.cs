@@ -12,14 +12,10 @@ public class OfficeTests
 	static CharacterModel Office(string lang = "ja", params int[] others)
 	{
 		string dir = Play.NewDataDir();
-		Play.Boot(lang, dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot(dir, lang);
 		foreach (int id in others.Prepend(1)) Gm.setMember(new CharacterModel(id));
 		Gm.setPartner(Gm.loadMember(1));
-		Play.Boot(lang, dir);
-		Play.Do("tap startBtn");
-		Assert.Contains("== OfficeScene ==", Play.TapLabel("Save Data1"));
+		Assert.Contains("== OfficeScene ==", Play.StartSlot(dir, lang));
 		return Gm.loadPartner();
 	}
 

@@ -25,6 +25,14 @@ static class Play
 		return Player.Screen();
 	}
 
+	/// <summary>Boots on `dir` (a new one when null) and starts `slot` from the title as a player does.</summary>
+	public static string StartSlot(string dir = null, string lang = "ja", int slot = 1)
+	{
+		Boot(lang, dir);
+		Do("tap startBtn");
+		return TapLabel("Save Data" + slot);
+	}
+
 	/// <summary>Runs a console command and fails on any exception a script logged.</summary>
 	public static string Do(string command)
 	{

@@ -15,16 +15,12 @@ public class ShopTests
 	static string Shop(Action setUp = null, bool visited = true, string lang = "ja", int slot = 1, string dir = null)
 	{
 		dir = dir ?? Play.NewDataDir();
-		Play.Boot(lang, dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data" + slot);
+		Play.StartSlot(dir, lang, slot);
 		GM.setPartner(GM.summon(new ItemTable(1)));
 		GM.nowData.isVisitedShop = visited;
 		setUp?.Invoke();
 		GM.saveGameData();
-		Play.Boot(lang, dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data" + slot);
+		Play.StartSlot(dir, lang, slot);
 		Play.Do("tap footerBtn5");
 		return Play.Do("tap shopBtn");
 	}

@@ -18,9 +18,7 @@ public class SummonGateTests
 	/// <summary>A new game on slot 1 whose members are the given characters, the first the partner, back at the gate.</summary>
 	static string Gate(params int[] members)
 	{
-		Play.Boot();
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot();
 		foreach (int id in members)
 		{
 			Gm.setMember(new CharacterModel(id));
@@ -42,9 +40,7 @@ public class SummonGateTests
 	[Fact]
 	public void TutorialLocksAllButSummonAndTheFirstSummonBecomesThePartner()
 	{
-		Play.Boot();
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data1");
+		Play.StartSlot();
 		string[] lines = { "教会から派遣された召喚師", "ゲート管理をしているエイン", "事件が急増", "魔物の主を討伐", "パートナーとなる神霊", "3種類の召喚書を用意" };
 		for (int i = 0; i < lines.Length; i++)
 		{

@@ -10,9 +10,7 @@ public class TitleJobsTests
 	/// <summary>Boots on a new folder, starts a new game on `slot` and gives it a partner; returns it.</summary>
 	static CharacterModel PlayedSlot(string dir, int slot = 1)
 	{
-		Play.Boot("ja", dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data" + slot);
+		Play.StartSlot(dir, "ja", slot);
 		CharacterModel partner = GameManager.Instance.summon(new ItemTable(1));
 		GameManager.Instance.setPartner(partner);
 		return partner;
@@ -134,9 +132,7 @@ public class TitleJobsTests
 	{
 		string dir = Play.NewDataDir();
 		CharacterModel partner = PlayedSlot(dir);
-		Play.Boot("ja", dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data2");   // a slot saved without a partner
+		Play.StartSlot(dir, "ja", 2);   // a slot saved without a partner
 		Play.Boot("ja", dir);
 		Play.Do("tap menuBtn");
 		Play.Do("tap deleteDataBtn");

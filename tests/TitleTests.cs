@@ -23,9 +23,7 @@ public class TitleTests
 	public void ASlotSavedByOneRunContinuesInAFreshStart()
 	{
 		string dir = Play.NewDataDir();
-		Play.Boot("en", dir);
-		Play.Do("tap startBtn");
-		Play.TapLabel("Save Data2");
+		Play.StartSlot(dir, "en", 2);
 		CharacterModel partner = GameManager.Instance.summon(new ItemTable(1));
 		GameManager.Instance.setPartner(partner);
 
