@@ -283,7 +283,7 @@ public static class Player
 				&& !(s.transform.parent != null && s.transform.parent.GetComponent<BattleFooter>() is BattleFooter f && f.btnMask.gameObject.activeSelf)).ToList();
 	}
 
-	static string Label(Selectable s)
+	static string Label(Selectable s, List<GameObject> visible)
 	{
 		ImageTextButtonListCell cell = s.transform.parent == null ? null : s.transform.parent.GetComponent<ImageTextButtonListCell>();
 		string label = cell != null ? string.Join(" ", new[] { cell.title.text, cell.detail2.text }.Where(t => !string.IsNullOrEmpty(t))) : null;
@@ -293,7 +293,7 @@ public static class Player
 		}
 		if (cell == null)
 		{
-			Text own = Visible(Host.Roots).Select(g => g.GetComponent<Text>())
+			Text own = visible.Select(g => g.GetComponent<Text>())
 				.FirstOrDefault(t => t != null && (t.gameObject.name == s.gameObject.name + "Txt" || t.gameObject.name == s.gameObject.name + "Text"));
 			own = own ?? s.GetComponentInChildren<Text>();
 			label = own != null ? own.text : null;
@@ -321,6 +321,7 @@ public static class Player
 		StringBuilder sb = new StringBuilder();
 		sb.AppendLine("== " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + " ==");
 		List<ModalDialog> dialogs = Dialogs();
+		List<GameObject> visible = Visible(Host.Roots);
 		HashSet<GameObject> inDialogs = new HashSet<GameObject>();
 		foreach (ModalDialog d in dialogs)
 		{
@@ -332,12 +333,12 @@ public static class Player
 				sb.AppendLine("  " + t);
 			}
 		}
-		foreach (string t in Texts(Visible(Host.Roots).Where(g => !inDialogs.Contains(g))))
+		foreach (string t in Texts(visible.Where(g => !inDialogs.Contains(g))))
 		{
 			sb.AppendLine(t);
 		}
 		// An emotion icon shown by an Animator (its "emotion" value; 0 shows none).
-		foreach (Animator a in Visible(Host.Roots).Select(g => g.GetComponent<Animator>()).Where(a => a != null && a.GetInteger("emotion") != 0))
+		foreach (Animator a in visible.Select(g => g.GetComponent<Animator>()).Where(a => a != null && a.GetInteger("emotion") != 0))
 		{
 			sb.AppendLine(a.gameObject.name + ": emotion " + a.GetInteger("emotion"));
 		}
@@ -345,7 +346,7 @@ public static class Player
 		sb.AppendLine("Buttons:");
 		for (int i = 0; i < controls.Count; i++)
 		{
-			sb.AppendLine("  #" + (i + 1) + " " + Label(controls[i]));
+			sb.AppendLine("  #" + (i + 1) + " " + Label(controls[i], visible));
 		}
 		foreach (string e in Host.Errors)
 		{
