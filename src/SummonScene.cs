@@ -581,7 +581,7 @@ public class SummonScene : MonoBehaviour {
 			if (GameManager.Instance.isJapanese()) {
 				addLoveStr = "\n\n親愛度が" + addLove.ToString () + "回復しました。";
 			} else if (GameManager.Instance.isChinese()) {
-				addLoveStr = "\n\n恢复了" + addLove.ToString() + "点HP";
+				addLoveStr = "\n\n亲密度恢复了" + addLove.ToString() + "点";
 			} else {
 				addLoveStr = "\n\nReliability has " + addLove.ToString() + "pt recovery.";
 			}

@@ -142,6 +142,23 @@ public class SummonGateTests
 	}
 
 	[Fact]
+	public void InChineseTheHealingResultTellsTheAffectionGained()
+	{
+		Play.StartSlot(lang: "zh");
+		Gm.setMember(new CharacterModel(1));
+		Gm.setMember(new CharacterModel(5));
+		Gm.setPartner(Gm.loadMember(1));
+		CharacterModel hurt = Gm.loadMember(5);
+		hurt.setInjury(true);
+		hurt.trip(DateTime.UtcNow, true);
+		UnityEngine.SceneManagement.SceneManager.LoadScene("SummonScene");
+		Play.Do("wait 3");
+		Play.Do("tap footerBtn1");
+		string screen = Play.TapLabel(hurt.getName());
+		Assert.Contains("亲密度恢复了" + hurt.love + "点", screen);
+	}
+
+	[Fact]
 	public void VideoRewardAddsTwoToFiveTradeStonesByEitherAdNetwork()
 	{
 		Gate(1);
