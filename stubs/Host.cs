@@ -65,7 +65,7 @@ namespace UnityEngine
 		/// <summary>Live root objects in sibling order (prefab assets excluded).</summary>
 		public static List<GameObject> Roots { get { return roots.Where(g => !g.destroyed).ToList(); } }
 
-		/// <summary>Throws the world away: objects, scene, time, PlayerPrefs cache, registrations, errors, input.
+		/// <summary>Throws the world away: objects, scene, time, PlayerPrefs cache, registrations, errors, input, paid marks.
 		/// Keeps PersistentDataPath, SystemLanguage and Log.</summary>
 		public static void Reset()
 		{
@@ -78,7 +78,7 @@ namespace UnityEngine
 			time = 0; frame = 0;
 			mouseDown = escape = tapQueued = backQueued = false;
 			tapTarget = null; pendingScene = null; activeScene = "";
-			PlayerPrefs.Forget(); Screen.Reset(); QualitySettings.Reset(); GooglePlayGames.PlayGamesPlatform.Forget();
+			PlayerPrefs.Forget(); Screen.Reset(); QualitySettings.Reset(); GooglePlayGames.PlayGamesPlatform.Forget(); UnityEngine.Purchasing.StandInStore.Forget();
 			Handheld.indicator = false; AudioListener.volume = 1; AudioListener.pause = false;
 			Application.targetFrameRate = -1; GUI.color = Color.white;
 		}

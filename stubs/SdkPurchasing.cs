@@ -137,6 +137,13 @@ namespace UnityEngine.Purchasing
 			lock (paid) paid.Add(productId);
 		}
 
+		/// <summary>A fresh world (Host.Reset): no product paid, no receipt.</summary>
+		internal static void Forget()
+		{
+			lock (paid) paid.Clear();
+			lock (receipts) receipts.Clear();
+		}
+
 		public ProductCollection products { get; }
 
 		public void InitiatePurchase(Product product)

@@ -280,11 +280,6 @@ public class OfficeTests
 		Assert.Contains("[Dialog] Help", Play.Do("tap helpBtn"));
 		Assert.StartsWith("HelpDialog_EN", Gm.modalDialogList.Last().mainContentsPanel.name);
 		Assert.Contains("[Dialog] Setting", Taps("tap closeBtn", "tap settingBtn"));
-		// Store items held already are not restored (whatever other tests bought); 42 is bought by this test alone.
-		foreach (ItemTable item in ItemTable.getIABShopItemList().Where(i => i.id != 42))
-		{
-			Gm.addItem(item.id, 1);
-		}
 		Assert.Contains("There are no purchased paid items to restore.", Taps("tap closeBtn", "tap restoreBtn", "tap singleBtn"));
 
 		UnityEngine.Purchasing.StandInStore.MarkPaid("equip_mantle_dark");

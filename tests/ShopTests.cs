@@ -160,6 +160,7 @@ public class ShopTests
 	public void APaidPurchaseIsBoughtAndRestorableOnAnotherSlot()
 	{
 		string dir = Play.NewDataDir();
+		Shop(() => GM.setIsConfirmIAB(true), slot: 2, dir: dir);
 		Shop(() => GM.setIsConfirmIAB(true), dir: dir);
 		StandInStore.MarkPaid("equip_tired");
 		Play.Do("tap footerBtn3");
@@ -168,7 +169,14 @@ public class ShopTests
 		Play.Do("tap closeBtn");
 		Assert.Contains("cellBtn (安らぎの枕 購入済 [greyed])", Play.Do("tap footerBtn3"));
 
-		Shop(() => GM.setIsConfirmIAB(true), slot: 2, dir: dir);
+		// The receipt is the store's, so slot 2, started from the title in the same run, can restore it.
+		foreach (string command in new[] { "tap closeBtn", "tap menuBtn", "tap titleBtn", "tap singleBtn", "wait 3", "tap startBtn" })
+		{
+			Play.Do(command);
+		}
+		Play.TapLabel("Save Data2");
+		Play.Do("tap footerBtn5");
+		Play.Do("tap shopBtn");
 		Assert.Equal(0, Have(34));
 		Assert.Contains("cellBtn (安らぎの枕 購入済(復元))", Play.Do("tap footerBtn3"));
 		Assert.Contains("安らぎの枕 / を復元しました。", Play.TapLabel("安らぎの枕"));
