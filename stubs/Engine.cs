@@ -77,11 +77,6 @@ namespace UnityEngine
 			if (original is GameObject) return copy as T;
 			return copy.GetComponent(original.GetType()) as T;
 		}
-
-		public static T Instantiate<T>(T original) where T : Object
-		{
-			return Instantiate(original, Vector3.zero, Quaternion.identity);
-		}
 	}
 
 	public sealed class GameObject : Object
@@ -99,14 +94,7 @@ namespace UnityEngine
 			get { return !asset && !destroyed && active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name) : this(name, null, false, false) { }
-
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 
 		internal GameObject(string name, Transform parent, bool asset, bool held)
 		{
@@ -130,8 +118,6 @@ namespace UnityEngine
 			active = value;
 			Host.Sync(this);
 		}
-
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -192,16 +178,6 @@ namespace UnityEngine
 			foreach (Transform child in go.transform.children) Collect(child.gameObject, includeInactive, list);
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t.parent)
-			{
-				T found = t.gameObject.GetComponent<T>();
-				if (found != null) return found;
-			}
-			return default(T);
-		}
-
 		public static GameObject Find(string name)
 		{
 			foreach (GameObject go in Host.objects) if (go.objName == name && go.activeInHierarchy) return go;
@@ -250,17 +226,15 @@ namespace UnityEngine
 		public Transform transform { get { return go.transform; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 
-		public bool CompareTag(string tag) { return go.tag == tag; }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
 	}
 
 	// Positions ignore parent rotation and scale: world position = parent position + local position.
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform parentT;
 		internal readonly List<Transform> children = new List<Transform>();
@@ -305,10 +279,6 @@ namespace UnityEngine
 			Host.Sync(go);
 		}
 
-		List<Transform> Siblings { get { return parentT != null ? parentT.children : Host.roots.ConvertAll(g => g.transform); } }
-
-		public int GetSiblingIndex() { return Siblings.IndexOf(this); }
-
 		public void SetSiblingIndex(int index)
 		{
 			if (parentT == null)
@@ -324,20 +294,6 @@ namespace UnityEngine
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-		// Child by name; "a/b" walks down.
-		public Transform Find(string path)
-		{
-			Transform t = this;
-			foreach (string part in path.Split('/'))
-			{
-				t = t.children.Find(c => c.go.objName == part);
-				if (t == null) return null;
-			}
-			return t;
-		}
-
-		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 	}
 
 	// anchoredPosition is the x/y of localPosition (centred anchors); rect is sizeDelta around the pivot.
@@ -388,16 +344,6 @@ namespace UnityEngine
 			Host.coroutines.Add(c);
 			Host.Step(c);
 			return c;
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null) routine.done = true;
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in Host.coroutines) if (c.owner == this) c.done = true;
 		}
 	}
 

@@ -2,10 +2,8 @@
 // PlayerPrefs, Time, Input, Debug, Random, Screen, quality/audio/loading-indicator state and the
 // few built-in components the scripts touch. What the scripts set is kept so the host can read it.
 using System;
-using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Globalization;
 
 namespace UnityEngine
@@ -61,7 +59,6 @@ namespace UnityEngine
 
 		public static Color white { get { return new Color(1, 1, 1, 1); } }
 		public static Color black { get { return new Color(0, 0, 0, 1); } }
-		public static Color clear { get { return new Color(0, 0, 0, 0); } }
 
 		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
@@ -79,7 +76,6 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public static float Clamp01(float v) { return v < 0 ? 0 : v > 1 ? 1 : v; }
-		public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 	}
 
@@ -88,8 +84,6 @@ namespace UnityEngine
 		static System.Random rng = new System.Random();
 
 		public static void InitState(int seed) { rng = new System.Random(seed); }
-
-		public static float value { get { return (float)rng.NextDouble(); } }
 
 		// max exclusive; min when the range is empty.
 		public static int Range(int minInclusive, int maxExclusive)
@@ -107,8 +101,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float deltaTime { get { return 1f / 60; } }
-		public static float time { get { return (float)Host.time; } }
-		public static int frameCount { get { return Host.frame; } }
 	}
 
 	public enum KeyCode { None = 0, Escape = 27 }
@@ -117,7 +109,6 @@ namespace UnityEngine
 	{
 		public static bool GetMouseButtonDown(int button) { return button == 0 && Host.mouseDown; }
 		public static bool GetKey(KeyCode key) { return key == KeyCode.Escape && Host.escape; }
-		public static bool GetKeyDown(KeyCode key) { return GetKey(key); }
 		public static Vector3 mousePosition { get { return new Vector3(Screen.width / 2, Screen.height / 2, 0); } }
 	}
 
@@ -164,27 +155,25 @@ namespace UnityEngine
 	// Kept in <persistentDataPath>/PlayerPrefs.txt, read on first use, written on every change.
 	public static class PlayerPrefs
 	{
-		static Dictionary<string, object> data;
+		static Dictionary<string, int> data;
 		static string loadedFrom;
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
 
-		static Dictionary<string, object> Data
+		static Dictionary<string, int> Data
 		{
 			get
 			{
 				if (data != null && loadedFrom == FilePath) return data;
 				loadedFrom = FilePath;
-				data = new Dictionary<string, object>();
+				data = new Dictionary<string, int>();
 				if (File.Exists(loadedFrom))
 				{
 					foreach (string line in File.ReadAllLines(loadedFrom))
 					{
 						string[] p = line.Split('\t');
-						if (p.Length != 3) continue;
-						string v = Uri.UnescapeDataString(p[2]);
-						data[Uri.UnescapeDataString(p[1])] = p[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture)
-							: p[0] == "f" ? float.Parse(v, CultureInfo.InvariantCulture) : (object)v;
+						if (p.Length != 2) continue;
+						data[Uri.UnescapeDataString(p[0])] = int.Parse(p[1], CultureInfo.InvariantCulture);
 					}
 				}
 				return data;
@@ -193,28 +182,15 @@ namespace UnityEngine
 
 		internal static void Forget() { data = null; }
 
-		static T Get<T>(string key, T defaultValue) { return Data.TryGetValue(key, out object v) && v is T t ? t : defaultValue; }
-
-		static void Set(string key, object value) { Data[key] = value; Save(); }
-
-		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0) { return Get(key, defaultValue); }
-		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
-		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
-		public static void SetString(string key, string value) { Set(key, value); }
-		public static bool HasKey(string key) { return Data.ContainsKey(key); }
-		public static void DeleteKey(string key) { if (Data.Remove(key)) Save(); }
-		public static void DeleteAll() { Data.Clear(); Save(); }
+		public static int GetInt(string key, int defaultValue = 0) { return Data.TryGetValue(key, out int v) ? v : defaultValue; }
+		public static void SetInt(string key, int value) { Data[key] = value; Save(); }
 
 		public static void Save()
 		{
 			List<string> lines = new List<string>();
-			foreach (KeyValuePair<string, object> kv in Data)
+			foreach (KeyValuePair<string, int> kv in Data)
 			{
-				string type = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
-				string v = kv.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
-				lines.Add(type + "\t" + Uri.EscapeDataString(kv.Key) + "\t" + Uri.EscapeDataString(v));
+				lines.Add(Uri.EscapeDataString(kv.Key) + "\t" + kv.Value.ToString(CultureInfo.InvariantCulture));
 			}
 			File.WriteAllLines(FilePath, lines);
 		}
@@ -222,16 +198,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1080;
-		public static int height { get; private set; } = 1920;
-
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			Screen.width = width;
-			Screen.height = height;
-		}
-
-		internal static void Reset() { width = 1080; height = 1920; }
+		public static int width { get; } = 1080;
+		public static int height { get; } = 1920;
 	}
 
 	public static class QualitySettings
@@ -241,7 +209,6 @@ namespace UnityEngine
 		public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
 
 		public static int GetQualityLevel() { return level; }
-		public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = Math.Clamp(index, 0, names.Length - 1); }
 
 		internal static void Reset() { level = 2; }
@@ -258,7 +225,6 @@ namespace UnityEngine
 	public static class AudioListener
 	{
 		public static float volume { get; set; } = 1;
-		public static bool pause { get; set; }
 	}
 
 	public sealed class AudioClip : Object { }
@@ -268,15 +234,12 @@ namespace UnityEngine
 		float vol = 1;
 
 		public AudioClip clip { get; set; }
-		public bool mute { get; set; }
-		public bool loop { get; set; }
 		public bool isPlaying { get; private set; }
-		public AudioClip lastOneShot { get; private set; }
 		public float volume { get { return vol; } set { vol = Mathf.Clamp01(value); } }
 
 		public void Play() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; }
-		public void PlayOneShot(AudioClip clip) { lastOneShot = clip; }
+		public void PlayOneShot(AudioClip clip) { }
 	}
 
 	public sealed class Camera : Behaviour
@@ -334,15 +297,9 @@ namespace UnityEngine
 		}
 	}
 
-	public class Renderer : Component
-	{
-		public bool enabled { get; set; } = true;
-	}
-
-	public sealed class SpriteRenderer : Renderer
+	public sealed class SpriteRenderer : Component
 	{
 		public Sprite sprite { get; set; }
-		public Color color { get; set; } = Color.white;
 	}
 
 	public sealed class Sprite : Object { }
@@ -356,63 +313,21 @@ namespace UnityEngine
 
 	public enum TextureFormat { RGB24, RGBA32, ARGB32 }
 
-	public class Texture : Object
-	{
-		public int width { get; protected set; }
-		public int height { get; protected set; }
-	}
+	public class Texture : Object { }
 
-	// Headless: the screen is blank, so pixels read from it are black.
+	// Headless: no pixels are read or kept.
 	public sealed class Texture2D : Texture
 	{
 		internal Texture2D() { }
 
-		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-		{
-			this.width = width;
-			this.height = height;
-		}
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { }
 
 		public void ReadPixels(Rect source, int destX, int destY) { }
 
 		public void Apply() { }
 
-		public byte[] EncodeToPNG()
-		{
-			MemoryStream pixels = new MemoryStream();
-			using (ZLibStream z = new ZLibStream(pixels, CompressionLevel.Optimal, true))
-			{
-				byte[] row = new byte[1 + width * 3];
-				for (int y = 0; y < height; y++) z.Write(row);
-			}
-			byte[] header = new byte[13];
-			BinaryPrimitives.WriteInt32BigEndian(header, width);
-			BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
-			header[8] = 8;
-			header[9] = 2;
-			MemoryStream png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-			Chunk(png, "IHDR", header);
-			Chunk(png, "IDAT", pixels.ToArray());
-			Chunk(png, "IEND", new byte[0]);
-			return png.ToArray();
-		}
-
-		static void Chunk(Stream s, string type, byte[] data)
-		{
-			byte[] b = new byte[data.Length + 12];
-			BinaryPrimitives.WriteInt32BigEndian(b, data.Length);
-			for (int i = 0; i < 4; i++) b[4 + i] = (byte)type[i];
-			data.CopyTo(b, 8);
-			uint crc = 0xFFFFFFFF;
-			for (int i = 4; i < b.Length - 4; i++)
-			{
-				crc ^= b[i];
-				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-			}
-			BinaryPrimitives.WriteUInt32BigEndian(b.AsSpan(b.Length - 4), ~crc);
-			s.Write(b);
-		}
+		// Nothing is rendered, so there is no image to encode.
+		public byte[] EncodeToPNG() { return new byte[0]; }
 	}
 
 	public class GUI

@@ -16,8 +16,6 @@ namespace UnityEngine.Events
 
 		public void RemoveAllListeners() { listeners.Clear(); }
 
-		public int GetPersistentEventCount() { return 0; }
-
 		// Each listener's exception is logged (Host.Errors) and the others still run.
 		internal void Fire(Action<Delegate> call)
 		{
@@ -32,14 +30,12 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void Invoke() { Fire(d => ((UnityAction)d)()); }
 	}
 
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
 		public void Invoke(T0 arg0) { Fire(d => ((UnityAction<T0>)d)(arg0)); }
 	}
 }
@@ -147,7 +143,6 @@ namespace UnityEngine.UI
 
 		public class OptionData
 		{
-			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 			public string text { get; set; }
 		}

@@ -78,8 +78,8 @@ namespace UnityEngine
 			time = 0; frame = 0;
 			mouseDown = escape = tapQueued = backQueued = false;
 			tapTarget = null; pendingScene = null; activeScene = "";
-			PlayerPrefs.Forget(); Screen.Reset(); QualitySettings.Reset(); GooglePlayGames.PlayGamesPlatform.Forget(); UnityEngine.Purchasing.StandInStore.Forget();
-			Handheld.indicator = false; AudioListener.volume = 1; AudioListener.pause = false;
+			PlayerPrefs.Forget(); QualitySettings.Reset(); GooglePlayGames.PlayGamesPlatform.Forget(); UnityEngine.Purchasing.StandInStore.Forget();
+			Handheld.indicator = false; AudioListener.volume = 1;
 			Application.targetFrameRate = -1; GUI.color = Color.white;
 		}
 
