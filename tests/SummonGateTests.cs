@@ -15,10 +15,12 @@ public class SummonGateTests
 			.Where(l => l.TrimStart().StartsWith("#")).Select(l => l.Trim().Split(' ')[1]).ToArray();
 	}
 
-	/// <summary>A new game on slot 1 whose members are the given characters, the first the partner, back at the gate.</summary>
-	static string Gate(params int[] members)
+	static string Gate(params int[] members) { return Gate("ja", members); }
+
+	/// <summary>A new game on slot 1 in `lang` whose members are the given characters, the first the partner, back at the gate.</summary>
+	static string Gate(string lang, params int[] members)
 	{
-		Play.StartSlot();
+		Play.StartSlot(lang: lang);
 		foreach (int id in members)
 		{
 			Gm.setMember(new CharacterModel(id));
@@ -144,15 +146,10 @@ public class SummonGateTests
 	[Fact]
 	public void InChineseTheHealingResultTellsTheAffectionGained()
 	{
-		Play.StartSlot(lang: "zh");
-		Gm.setMember(new CharacterModel(1));
-		Gm.setMember(new CharacterModel(5));
-		Gm.setPartner(Gm.loadMember(1));
+		Gate("zh", 1, 5);
 		CharacterModel hurt = Gm.loadMember(5);
 		hurt.setInjury(true);
 		hurt.trip(DateTime.UtcNow, true);
-		UnityEngine.SceneManagement.SceneManager.LoadScene("SummonScene");
-		Play.Do("wait 3");
 		Play.Do("tap footerBtn1");
 		string screen = Play.TapLabel(hurt.getName());
 		Assert.Contains("亲密度恢复了" + hurt.love + "点", screen);
