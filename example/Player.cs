@@ -221,10 +221,17 @@ public static class Player
 			Host.Frame();
 			Thread.Sleep(1);
 		}
-		for (int n = 0; n < 400 && Host.ActivityIndicator; n++)
+		int waited = 0;
+		for (; waited < 400 && Host.ActivityIndicator; waited++)
 		{
 			Host.Frame();
 			Thread.Sleep(10);
+		}
+		// What the answer opens (a dialog's animation) plays before the screen is shown.
+		for (int n = waited > 0 && !Host.ActivityIndicator ? 60 : 0; n > 0; n--)
+		{
+			Host.Frame();
+			Thread.Sleep(1);
 		}
 	}
 
