@@ -213,22 +213,26 @@ public static class Player
 	}
 
 	/// <summary>Runs frames for `seconds` of simulated time, then, as a player waits out the loading
-	/// indicator, more frames while it shows (the time server's answer comes in real time).</summary>
+	/// indicator, more frames while it shows (the time server's answer comes in real time), and a second
+	/// more once it is gone, so that what the answer opens (a dialog's animation) plays before the screen is shown.</summary>
 	public static void Wait(float seconds)
 	{
-		for (int n = (int)Math.Ceiling(seconds * 60 - 0.001); n > 0; n--)
-		{
-			Host.Frame();
-			Thread.Sleep(1);
-		}
+		Frames(seconds);
 		int waited = 0;
 		for (; waited < 400 && Host.ActivityIndicator; waited++)
 		{
 			Host.Frame();
 			Thread.Sleep(10);
 		}
-		// What the answer opens (a dialog's animation) plays before the screen is shown.
-		for (int n = waited > 0 && !Host.ActivityIndicator ? 60 : 0; n > 0; n--)
+		if (waited > 0 && !Host.ActivityIndicator)
+		{
+			Frames(1f);
+		}
+	}
+
+	static void Frames(float seconds)
+	{
+		for (int n = (int)Math.Ceiling(seconds * 60 - 0.001); n > 0; n--)
 		{
 			Host.Frame();
 			Thread.Sleep(1);
