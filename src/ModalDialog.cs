@@ -43,7 +43,7 @@ public class ModalDialog : MonoBehaviour
         
         if (animeState == ANIMATION_STATUS.NONE)
         {
-            if (Input.GetKey(KeyCode.Escape))
+            if (Input.GetKeyDown(KeyCode.Escape))
             {
                 // Escape acts only on the last dialog in the list, so stacked dialogs close one
                 // per key press.

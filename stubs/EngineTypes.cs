@@ -108,7 +108,8 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static bool GetMouseButtonDown(int button) { return button == 0 && Host.mouseDown; }
-		public static bool GetKey(KeyCode key) { return key == KeyCode.Escape && Host.escape; }
+		public static bool GetKey(KeyCode key) { return key == KeyCode.Escape && Host.backHeld; }
+		public static bool GetKeyDown(KeyCode key) { return key == KeyCode.Escape && Host.escape; }
 		public static Vector3 mousePosition { get { return new Vector3(Screen.width / 2, Screen.height / 2, 0); } }
 	}
 

@@ -35,7 +35,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 		internal static double time;
 		internal static int frame;
-		internal static bool mouseDown, escape;
+		internal static bool mouseDown, escape, backHeld;
 		static bool tapQueued, backQueued;
 		static Selectable tapTarget;
 		static string pendingScene;
@@ -76,7 +76,7 @@ namespace UnityEngine
 			lock (posted) posted.Clear();
 			lock (Errors) Errors.Clear();
 			time = 0; frame = 0;
-			mouseDown = escape = tapQueued = backQueued = false;
+			mouseDown = escape = tapQueued = backQueued = backHeld = false;
 			tapTarget = null; pendingScene = null; activeScene = "";
 			PlayerPrefs.Forget(); QualitySettings.Reset(); GooglePlayGames.PlayGamesPlatform.Forget(); UnityEngine.Purchasing.StandInStore.Forget();
 			Handheld.indicator = false; AudioListener.volume = 1;
@@ -143,7 +143,8 @@ namespace UnityEngine
 			return s != null && s.isActiveAndEnabled && s.IsInteractable();
 		}
 
-		/// <summary>Next frame: Input.GetKey(KeyCode.Escape) is true.</summary>
+		/// <summary>Next frame the back key is down: Input.GetKey(KeyCode.Escape) is true, and GetKeyDown too unless it was
+		/// down the frame before (a key held over frames is a Back every frame).</summary>
 		public static void Back() { backQueued = true; }
 
 		public static void Run(float seconds)
@@ -160,7 +161,8 @@ namespace UnityEngine
 			Release(waitingRoots);
 			DestroyQueued();
 			mouseDown = tapQueued;
-			escape = backQueued;
+			escape = backQueued && !backHeld;
+			backHeld = backQueued;
 			tapQueued = backQueued = false;
 			Selectable tap = tapTarget;
 			tapTarget = null;

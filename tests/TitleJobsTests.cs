@@ -125,6 +125,15 @@ public class TitleJobsTests
 				Assert.Contains("deleteDataBtn", screen);
 			}
 		}
+
+		// Back held down over many frames closes only the topmost dialog.
+		Play.Do("tap creditBtn");
+		for (int i = 0; i < 30; i++)
+		{
+			Host.Back();
+			Host.Frame();
+		}
+		Assert.Contains("deleteDataBtn", Play.Do("wait 1"));
 	}
 
 	[Fact]
