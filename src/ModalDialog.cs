@@ -80,7 +80,7 @@ public class ModalDialog : MonoBehaviour
                 // Height grows by targetDialogHeight / 7 per frame; for example a target of 700
                 // goes 20, 120, 220 and so on, then snaps to 700 once the next step would reach
                 // it.
-                if (height + ANIMATION_FRANE >= targetDialogHeight)
+                if (height + targetDialogHeight / ANIMATION_FRANE >= targetDialogHeight)
                 {//完了した
                     animeState = ANIMATION_STATUS.NONE;
                     dialogBGRect.sizeDelta = new Vector2(dialogBGRect.sizeDelta.x, targetDialogHeight);
@@ -101,8 +101,8 @@ public class ModalDialog : MonoBehaviour
                 break;
 
             case ANIMATION_STATUS.CLOSE://閉じるとき
-                // Closing ends once the height is within 7 of the 20 starting height.
-                if (height - ANIMATION_FRANE <= 20f)
+                // Closing ends once the next step would reach the 20 starting height.
+                if (height - targetDialogHeight / ANIMATION_FRANE <= 20f)
                 {//完了した
                     animeState = ANIMATION_STATUS.NONE;
                     //コンテンツの参加を外す、自分自身を削除する
