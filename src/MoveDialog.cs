@@ -432,6 +432,12 @@ public class MoveDialog : MonoBehaviour
 
                 createDialog.singleBtn.onClick.AddListener(() =>
                 {
+                    //ボタンロックチェック
+                    if (this.isBtnLock)
+                    {
+                        return;
+                    }
+
                     //ボタン押下ロック開始
                     this.isBtnLock = true;
 
