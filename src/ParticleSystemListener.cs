@@ -31,10 +31,11 @@ public class ParticleSystemListener : MonoBehaviour {
                 }
                 if (onPlayEnd != null)
                 {
-                    onPlayEnd();
-                    // Cleared after the call so the callback fires only once, even if Play is
-                    // called again later.
+                    // Cleared before the call so the callback fires only once, even if Play is
+                    // called again later, and a callback it sets for a chained Play is kept.
+                    UnityEngine.Events.UnityAction endAction = onPlayEnd;
                     onPlayEnd = null;
+                    endAction();
                 }
             }
         }

@@ -244,6 +244,24 @@ public class DungeonBattleTests
 	}
 
 	[Fact]
+	public void AnEffectsEndCanChainAnotherPlayWithItsOwnEnd()
+	{
+		Play.StartSlot();
+		GameObject prefab = (GameObject)Resources.Load("KY_effects/QuestandRPGFX/prefab/slash1");
+		ParticleSystemListener effect = PrefabManager.Instance.GetGameObject(prefab, Vector3.zero, Quaternion.identity).GetComponent<ParticleSystemListener>();
+		int ends = 0;
+		effect.onPlayEnd = () =>
+		{
+			ends++;
+			effect.onPlayEnd = () => ends++;
+			effect.Play();
+		};
+		effect.Play();
+		Play.Do("wait 2");
+		Assert.Equal(2, ends);
+	}
+
+	[Fact]
 	public void FleeingFailsOrReturnsToTheDungeon()
 	{
 		Start(p => Strong(p));
