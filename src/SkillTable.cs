@@ -92,7 +92,7 @@ public class SkillTable {
 			return 0;
 		}
 		//魔力に応じて回復量アップ
-		return 6 * mag * (this.point / 100);
+		return 6 * mag * this.point / 100;
 	}
 
 

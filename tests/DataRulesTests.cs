@@ -194,6 +194,11 @@ public class DataRulesTests
 		List<bool> misses = Enumerable.Range(0, 100).Select(_ => d.isMiss(target)).ToList();
 		Assert.Contains(true, misses);
 		Assert.Contains(false, misses);
+
+		// A cure heals 6 x magic x point / 100, whether or not the point is a whole hundred.
+		SkillTable cure = new SkillTable(1);
+		cure.point = 150;
+		Assert.Equal(90, cure.getCure(10));
 	}
 
 	[Fact]
