@@ -706,7 +706,8 @@ public class DungeonScene : MonoBehaviour {
 				transferBattle ();
 			} else {
 				// モンスターと戦闘
-				for (int i = 0; i < UnityEngine.Random.Range (1, 4); i++) {
+				int monsterCount = UnityEngine.Random.Range (1, 4);
+				for (int i = 0; i < monsterCount; i++) {
 					monsterList.Add (new MonsterModel (dungeon.monsterList[UnityEngine.Random.Range (0, dungeon.monsterList.Count)]));
 				}
 				dungeonData.encountMonster(monsterList);

@@ -118,7 +118,7 @@ public class DungeonBattleTests
 	public void StartingTheSlotAgainResumesTheDungeonAndTheBattle()
 	{
 		Assert.Contains("(探索)", Start(p => Strong(p)));
-		Search(1);
+		Search(56);
 		Assert.Contains("ミストラット", Continue());
 		Assert.Equal(new[] { 3, 5 }, Run.monsterList.Select(m => m.id));
 		Until("(攻撃)");
@@ -181,7 +181,7 @@ public class DungeonBattleTests
 		Assert.Equal(3, Run.monsterList.Count);
 		Assert.Contains("モンスターがいなくなりました。", Until("[Dialog]"));
 		Play.Do("tap closeBtn");
-		Search(1);
+		Search(56);
 		Assert.Equal(new[] { 3, 5 }, Run.monsterList.Select(m => m.id));
 		Fight();
 		Assert.Contains("(探索)", Close());
@@ -196,7 +196,7 @@ public class DungeonBattleTests
 	{
 		Start(p => { Strong(p); p.hp /= 2; GameManager.Instance.addItem(11, 1); GameManager.Instance.addItem(23, 1); });
 		DungeonScene dungeon = UnityEngine.Object.FindObjectOfType<DungeonScene>();
-		string s = Search(1);
+		string s = Search(56);
 		BattleScene battle = dungeon.battleScene;
 		Assert.True(dungeon == null && dungeon.battleSceneMask.fillAmount >= 1);
 		Assert.Equal("sound/pocketSound/mission", Bgm);
@@ -281,7 +281,7 @@ public class DungeonBattleTests
 	{
 		Start(p => { Strong(p); Play.Data.killQuestList = new List<KillQuestModel> { new KillQuestModel(0, 5) }; });
 		long exp = Partner.exp;
-		Search(13);
+		Search(346);
 		string s = Fight();
 		Assert.Contains("経験値を14取得しました。", s);
 		Assert.Contains("お金を80G取得しました。", s);
@@ -334,7 +334,7 @@ public class DungeonBattleTests
 	public void ALostBattleInjuresThePartnerAndEndsTheRun()
 	{
 		Start(p => p.love = 50);
-		Search(1);
+		Search(56);
 		Assert.Contains("倒れてしまいました。", Until("[Dialog]"));
 		Assert.True(Partner.injury);
 		Assert.Equal(30, Partner.love);
