@@ -194,6 +194,10 @@ public class BattleScene : MonoBehaviour
         this.stopAction(true);
         foreach (MonsterModel monster in this.dungeonData.monsterList)
         {
+            if (monster.isEscape)
+            {
+                continue;
+            }
             GameManager.Instance.setKilledMonster(monster.id);
             foreach (KillQuestModel killQuest in GameManager.Instance.nowData.killQuestList)
             {
