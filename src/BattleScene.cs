@@ -1815,7 +1815,7 @@ public class BattleScene : MonoBehaviour
             }
             else if (itemTable.type == 1016)
             {
-                gold *= (itemTable.getPoint()) / 100;
+                gold = gold * itemTable.getPoint() / 100;
             }
         }
 
