@@ -23,7 +23,9 @@ public class DebugDialog : MonoBehaviour {
                 // Grants one of item 48 and adds 10 tiredness to the partner.
                 GameManager.Instance.addItem(48, 1);
                 CharacterModel loadedPartner = GameManager.Instance.loadPartner();
-                loadedPartner.addTired(10);
+                if (loadedPartner != null) {
+                    loadedPartner.addTired(10);
+                }
             }
         }));
         // Adding exactly nextLevelExp is meant to reach the next level; the handler also adds 10
