@@ -72,7 +72,7 @@ public class ShopScene : MonoBehaviour
         {
             // An empty or non-positive count blanks the total and greys out the confirm button.
             // The button's own handler also refuses such values.
-            if (Common.IsNullOrWhiteSpace(confirmCountField.text) || int.Parse(confirmCountField.text) <= 0)
+            if (Common.IsNullOrWhiteSpace(confirmCountField.text) || !int.TryParse(confirmCountField.text, out int typedCount) || typedCount <= 0)
             {
                 priceText.text = "";
                 confirmCountDialogBtn.image.color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
@@ -330,7 +330,7 @@ public class ShopScene : MonoBehaviour
                     confirmCountDialogBtnText.text = LocalizeManager.Instance.Get("購入する");
                     confirmCountDialogBtn.onClick.AddListener(() =>
                     {
-                        if (Common.IsNullOrWhiteSpace(confirmCountField.text) || int.Parse(confirmCountField.text) <= 0)
+                        if (Common.IsNullOrWhiteSpace(confirmCountField.text) || !int.TryParse(confirmCountField.text, out int typedCount) || typedCount <= 0)
                         {
                             return;
                         }
@@ -789,7 +789,7 @@ public class ShopScene : MonoBehaviour
                     confirmCountDialogBtnText.text = LocalizeManager.Instance.Get("売却する");
                     confirmCountDialogBtn.onClick.AddListener(() =>
                     {
-                        if (Common.IsNullOrWhiteSpace(confirmCountField.text) || int.Parse(confirmCountField.text) <= 0)
+                        if (Common.IsNullOrWhiteSpace(confirmCountField.text) || !int.TryParse(confirmCountField.text, out int typedCount) || typedCount <= 0)
                         {
                             return;
                         }
