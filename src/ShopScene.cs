@@ -80,7 +80,7 @@ public class ShopScene : MonoBehaviour
             else
             {
                 confirmCountDialogBtn.image.color = new Color(1f, 1f, 1f, 1f);
-                this.confirmCount = int.Parse(confirmCountField.text);
+                this.confirmCount = typedCount;
                 // Any value above the maximum is clamped to it. Writing the text raises
                 // onValueChanged again, and that second pass finds the value within range and only
                 // refreshes the total.
