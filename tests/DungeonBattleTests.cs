@@ -246,7 +246,7 @@ public class DungeonBattleTests
 	[Fact]
 	public void AnEffectsEndCanChainAnotherPlayWithItsOwnEnd()
 	{
-		Play.StartSlot();
+		Play.Boot();
 		GameObject prefab = (GameObject)Resources.Load("KY_effects/QuestandRPGFX/prefab/slash1");
 		ParticleSystemListener effect = PrefabManager.Instance.GetGameObject(prefab, Vector3.zero, Quaternion.identity).GetComponent<ParticleSystemListener>();
 		int ends = 0;
